@@ -350,9 +350,9 @@ namespace BDE
                         break;
                 }
 
-                // SaveStateMode.SaveState restores the device state after this batch so that other
-                // components are not affected by it.
-                mSpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                // Deferred sorting draws in call order, with alpha blending. MonoGame has no
+                // SaveStateMode: each component sets the device state it needs itself.
+                mSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                 // The text is bottom-aligned at y = 648. For example, a line 24 pixels high is
                 // drawn at y = 624.
                 DrawText(mMessageFont, msg, 128, 648 - mMessageFont.MeasureString(msg).Y);
