@@ -34,6 +34,9 @@ namespace BDE.Tests
 
                 X11.Close(window);
                 Assert.True(game.WaitForExit(20000), "the game kept running after its window was closed");
+                game.WaitForExit();
+                Assert.DoesNotContain("Exception", errors);
+                Assert.Equal(0, game.ExitCode);
             }
             finally
             {

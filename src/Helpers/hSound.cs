@@ -103,9 +103,9 @@ namespace Helpers
                     mFX = true;
                 }
 
-                // Same mapping as music, although mute here is 0; at 0 the volume works out to
-                // -1/9 while mFX already blocks playback.
-                audioEngine.GetCategory("Default").SetVolume(((float)(value - 1)) / 9); 
+                // Same mapping as music, although mute here is 0: 0 is held at volume 0 like 1,
+                // since a negative volume throws, while mFX already blocks playback.
+                audioEngine.GetCategory("Default").SetVolume(((float)Math.Max(value - 1, 0)) / 9); 
             }
         }
         #endregion
