@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 // The game's helpers keep their state in statics, so the tests take turns.
@@ -39,14 +40,36 @@ namespace BDE.Tests
         /// Makes the game as Program does, runs its first frame, which initializes it and its
         /// components, hands it to the test and disposes it.
         /// </summary>
-        public static void WithGame(Action<bdeGame> test)
+        public static void WithGame(Action<FramedGame> test)
         {
             Run(() =>
             {
-                using bdeGame game = new bdeGame();
+                using FramedGame game = new FramedGame();
                 game.RunOneFrame();
                 test(game);
             });
+        }
+    }
+
+    /// <summary>
+    /// The game, keeping the game time of its last frame and the picture it drew, read back
+    /// before it is presented.
+    /// </summary>
+    class FramedGame : bdeGame
+    {
+        public TimeSpan Time;
+        public readonly Color[] Frame = new Color[1280 * 720];
+
+        protected override void Update(GameTime gameTime)
+        {
+            Time = gameTime.TotalGameTime;
+            base.Update(gameTime);
+        }
+
+        protected override void EndDraw()
+        {
+            GraphicsDevice.GetBackBufferData(Frame);
+            base.EndDraw();
         }
     }
 }

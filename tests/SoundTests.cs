@@ -12,7 +12,7 @@ namespace BDE.Tests
         /// <summary>
         /// The names of the cues that hSound's audio engine is playing now.
         /// </summary>
-        static List<string> Playing()
+        internal static List<string> Playing()
         {
             AudioEngine engine = (AudioEngine)typeof(hSound).GetField("audioEngine", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
