@@ -103,8 +103,8 @@ namespace Helpers
                     mFX = true;
                 }
 
-                // Same mapping as music, although mute here is 0: 0 is held at volume 0 like 1,
-                // since a negative volume throws, while mFX already blocks playback.
+                // Same mapping as music, although mute here is 0; 0 is held at volume 0, as a
+                // negative volume throws, while mFX already blocks playback.
                 audioEngine.GetCategory("Default").SetVolume(((float)Math.Max(value - 1, 0)) / 9); 
             }
         }
