@@ -50,6 +50,11 @@ namespace BDE.Tests
                 Assert.Empty(Playing());
                 hSound.playMusic();
                 Assert.Equal(new[] { "MenuMusic" }, Playing());
+
+                hSound.Play(hSound.Sounds.GameMusic);
+                Assert.Equal(new[] { "GameMusic" }, Playing());
+                hSound.stopMusic();
+                Assert.Empty(Playing());
             });
         }
 

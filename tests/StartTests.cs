@@ -8,13 +8,20 @@ namespace BDE.Tests
 {
     public class StartTests
     {
-        [Fact]
-        public void TheGameOpensItsWindowAndRunsUntilTheWindowIsClosed()
+        /// <summary>
+        /// Started with OpenAL Soft's null output, and with no audio output at all, where the
+        /// game runs without sound.
+        /// </summary>
+        [Theory]
+        [InlineData("null")]
+        [InlineData("none")]
+        public void TheGameOpensItsWindowAndRunsUntilTheWindowIsClosed(string audioDrivers)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "BDE.dll")
             {
                 WorkingDirectory = AppContext.BaseDirectory,
                 RedirectStandardError = true,
+                Environment = { ["ALSOFT_DRIVERS"] = audioDrivers },
             };
             using Process game = Process.Start(start);
             string errors = "";

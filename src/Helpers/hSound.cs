@@ -31,11 +31,18 @@ namespace Helpers
 
         public override void Initialize()
         {
+            // Set before loading, so the volumes and this array are there even if loading fails.
+            mFXVolume = 10;
+            mMusicVolume = 10;
+
+            mSounds = new Cue[4];
+
              // Load and Initialize AudioEngine
             try
             {
-                // Creating the engine or banks throws if a file is missing; the empty catch leaves
-                // the banks null, and every Play call then returns early.
+                // Creating the engine or banks throws if a file is missing or there is no audio
+                // output; the empty catch leaves them null, every Play call then returns early and
+                // the volumes are only kept.
                 audioEngine = new AudioEngine(@"Shared/Sounds/Sounds.xgs");
                 waveBank = new WaveBank(audioEngine, @"Shared/Sounds/Wave Bank.xwb");
 
@@ -43,13 +50,6 @@ namespace Helpers
                 {
                     soundBank = new SoundBank(audioEngine, @"Shared/Sounds/Sound Bank.xsb");
                 }
-
-                mFXVolume = 10;
-                mMusicVolume = 10;
-
-                // Allocated inside the try, so if loading fails this array stays null and
-                // stopSounds or Dispose would hit a null array.
-                mSounds = new Cue[4];
             }
             catch
             {
@@ -80,7 +80,7 @@ namespace Helpers
 
                 // Music volume runs 1..10 with 1 as mute, so value-1 over 9 maps it to 0..1; 10
                 // gives 1.0, 4 gives 0.33. A value of 0 would give a negative volume.
-                audioEngine.GetCategory("Music").SetVolume(((float)(value-1))/9);
+                if (audioEngine != null) audioEngine.GetCategory("Music").SetVolume(((float)(value-1))/9);
             }
         }
 
@@ -105,7 +105,7 @@ namespace Helpers
 
                 // Same mapping as music, although mute here is 0; 0 is held at volume 0, as a
                 // negative volume throws, while mFX already blocks playback.
-                audioEngine.GetCategory("Default").SetVolume(((float)Math.Max(value - 1, 0)) / 9); 
+                if (audioEngine != null) audioEngine.GetCategory("Default").SetVolume(((float)Math.Max(value - 1, 0)) / 9); 
             }
         }
         #endregion
@@ -120,8 +120,9 @@ namespace Helpers
                 // Play a music
                 if (music)
                 {
-                    // A cue can only be played once; a stopped one is disposed here before a fresh
-                    // cue replaces it.
+                    // A cue can only be played once; the current one is stopped and disposed here
+                    // before a fresh cue replaces it.
+                    stopMusic();
                     if ((mMusicCue != null) && (mMusicCue.IsStopped))
                         mMusicCue.Dispose();
 
