@@ -171,6 +171,27 @@ namespace BDE.Tests
         }
 
         [Fact]
+        public void ADeviceTheSelectorFindsDisconnectedEndsTheRequestAndShowsIt()
+        {
+            GameThread.WithGame(game =>
+            {
+                File.WriteAllText(data, "not a folder");
+
+                hSaveGameManager.saveGame();
+                Assert.Equal((State.Disconnected, false), (hSaveGameManager.State, hSaveGameManager.saveRequested));
+                game.RunOneFrame();
+                AssertShows(game, "Device Disconnected. Save not Completed.");
+
+                hSaveGameManager.Init();
+                hSaveGameManager.loadGame();
+                Assert.Equal((State.Disconnected, false), (hSaveGameManager.State, hSaveGameManager.loadRequested));
+                game.RunOneFrame();
+                AssertShows(game, "Device Disconnected. Load not Completed.");
+                File.Delete(data);
+            });
+        }
+
+        [Fact]
         public void ALockedMemorySkipsSavesAndLoadsUntilInit()
         {
             GameThread.WithGame(game =>

@@ -407,6 +407,8 @@ namespace BDE
                     // Update...
                     if (!Guide.IsVisible)
                         Guide.BeginShowStorageDeviceSelector(AsyncCallbackSave, null);
+                    else
+                        saveRequested = false;
                 }
                 else
                 {
@@ -414,6 +416,7 @@ namespace BDE
                     if (device.IsConnected)
                     {
                         doSaveGame(device);
+                        mState = enumState.Ok;
                         return;
                     }
                     else
@@ -441,6 +444,8 @@ namespace BDE
                     // Update...
                     if (!Guide.IsVisible)
                         Guide.BeginShowStorageDeviceSelector(AsyncCallbackLoad, null);
+                    else
+                        loadRequested = false;
                 }
                 else
                 {
@@ -448,6 +453,7 @@ namespace BDE
                     if (device.IsConnected)
                     {
                         doLoadGame(device);
+                        mState = enumState.Ok;
                         return;
                     }
                     else
@@ -460,8 +466,7 @@ namespace BDE
         }
 
         /// <summary>
-        /// The selector completes here, outside the saveGame call. This callback is the only place
-        /// where the save path sets mState to Ok.
+        /// The selector completes here, outside the saveGame call.
         /// </summary>
         static void AsyncCallbackSave(IAsyncResult ar)
         {
@@ -487,8 +492,8 @@ namespace BDE
             }
             else // Lost device
             {
-                // saveRequested is not cleared on this path.
                 mState = enumState.Disconnected;
+                saveRequested = false;
             }
         }
 
@@ -517,6 +522,7 @@ namespace BDE
             else // Lost device
             {
                 mState = enumState.Disconnected;
+                loadRequested = false;
             }
         }
 
