@@ -208,7 +208,7 @@ namespace BDE
         /// <summary>
         /// The number of milliseconds a completion or disconnection message stays on screen.
         /// </summary>
-        const int TIMEMESSSAGE = 2000;
+        const int TIMEMESSAGE = 2000;
         enum enumAction
         {
             NoAction = 0,
@@ -377,7 +377,7 @@ namespace BDE
             mAction = enumAction.Save;
             // The action and the message timer are set before the lock check, so a locked save
             // still shows a message based on whatever mState already holds.
-            mTimeMessage = TIMEMESSSAGE;
+            mTimeMessage = TIMEMESSAGE;
             // lockMemory becomes true when the selector closes without a device. After that, saves
             // and loads are skipped until Init runs again.
             if (lockMemory)
@@ -431,7 +431,7 @@ namespace BDE
         public static void loadGame()
         {
             mAction = enumAction.Load;
-            mTimeMessage = TIMEMESSSAGE;
+            mTimeMessage = TIMEMESSAGE;
             if (lockMemory)
                 return;
 
